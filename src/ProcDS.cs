@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Boogie;
-using Microsoft.Boogie.VCExprAST;
 using System.Numerics;
 
 namespace TraceDebugger
