@@ -286,4 +286,136 @@ namespace TraceDebugger
             return "&(" + e.ToString() + ")";
         }
     }
+    public class Or : Expr
+    {
+        private Expr e1;
+        private Expr e2;
+        public Or(Expr e1, Expr e2)
+        {
+            this.e1 = e1;
+            this.e2 = e2;
+        }
+        public override string ToString()
+        {
+            return e1.ToString() + "||" + e2.ToString();
+        }
+        public Expr getLhs()
+        {
+            return (this.e1);
+        }
+        public Expr getRhs()
+        {
+            return (this.e2);
+        }
+    }
+    public class And : Expr
+    {
+        private Expr e1;
+        private Expr e2;
+        public And(Expr e1, Expr e2)
+        {
+            this.e1 = e1;
+            this.e2 = e2;
+        }
+        public override string ToString()
+        {
+            return e1.ToString() + "&&" + e2.ToString();
+        }
+        public Expr getLhs()
+        {
+            return (this.e1);
+        }
+        public Expr getRhs()
+        {
+            return (this.e2);
+        }
+    }
+    public class Add : Expr
+    {
+        private Expr e1;
+        private Expr e2;
+        public Add(Expr e1, Expr e2)
+        {
+            this.e1 = e1;
+            this.e2 = e2;
+        }
+        public override string ToString()
+        {
+            return e1.ToString() + "+" + e2.ToString();
+        }
+        public Expr getLhs()
+        {
+            return (this.e1);
+        }
+        public Expr getRhs()
+        {
+            return (this.e2);
+        }
+    }
+    public class Sub : Expr
+    {
+        private Expr e1;
+        private Expr e2;
+        public Sub(Expr e1, Expr e2)
+        {
+            this.e1 = e1;
+            this.e2 = e2;
+        }
+        public override string ToString()
+        {
+            return e1.ToString() + "-" + e2.ToString();
+        }
+        public Expr getLhs()
+        {
+            return (this.e1);
+        }
+        public Expr getRhs()
+        {
+            return (this.e2);
+        }
+    }
+    public class Mult : Expr
+    {
+        private Expr e1;
+        private Expr e2;
+        public Mult(Expr e1, Expr e2)
+        {
+            this.e1 = e1;
+            this.e2 = e2;
+        }
+        public override string ToString()
+        {
+            return e1.ToString() + "*" + e2.ToString();
+        }
+        public Expr getLhs()
+        {
+            return (this.e1);
+        }
+        public Expr getRhs()
+        {
+            return (this.e2);
+        }
+    }
+    public class Div : Expr
+    {
+        private Expr e1;
+        private Expr e2;
+        public Div(Expr e1, Expr e2)
+        {
+            this.e1 = e1;
+            this.e2 = e2;
+        }
+        public override string ToString()
+        {
+            return e1.ToString() + "/" + e2.ToString();
+        }
+        public Expr getLhs()
+        {
+            return (this.e1);
+        }
+        public Expr getRhs()
+        {
+            return (this.e2);
+        }
+    }
 }
