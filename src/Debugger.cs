@@ -130,10 +130,27 @@ namespace TraceDebugger
                 case "symtab":
                     symtab.emit(words[1]);
                     break;
+                case "explain":
+                    explain();
+                    break;
                 default:
-                    Console.WriteLine("Commands: trace, print N EXPR, assert N EXPR, assume N EXPR, assign N LHS := RHS, run, symtab FILE, quit");
+                    Console.WriteLine("Commands: trace, print N EXPR, assert N EXPR, assume N EXPR, assign N LHS := RHS, run, symtab FILE, explain, quit");
                     break;
             }
+        }
+
+        /// <summary>
+        /// Shows in a window why the failing assert e fails: the graph's first node is an assume
+        /// !(e) at the last state, and copy propagation walks back through its dependencies.
+        /// </summary>
+        void explain()
+        {
+            var graph = new DependencyGraph(symtab);
+            int last = memdump.states.Count - 1;
+            var failing = (memdump.states[last].cmd as AssertCmd).Expr;
+            var notFailing = Microsoft.Boogie.Expr.Unary(Token.NoToken, UnaryOperator.Opcode.Not, failing);
+            graph.AddNode(new ControlDependency(last, new List<Cmd> { new AssumeCmd(Token.NoToken, notFailing, null) }));
+            graph.copyPropagation(new Interrogator(this, graph));
         }
 
         /// <summary>

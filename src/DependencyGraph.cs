@@ -306,7 +306,7 @@ namespace TraceDebugger
                    }
                    if (be.Op == BinaryOperator.Opcode.Or)
                    {
-                       return new Sub(boogie2expr(nae.Args[0]), boogie2expr(nae.Args[1]));
+                       return new Or(boogie2expr(nae.Args[0]), boogie2expr(nae.Args[1]));
                    }
                }
                throw new NotCopyPropagation();
