@@ -512,6 +512,7 @@ namespace TraceDebugger
                    if (e.to is ControlDependency)
                    {
                        n1.Attr.Fillcolor = Microsoft.Glee.Drawing.Color.Aquamarine;
+                       cfCount++;
                    }
                    else
                    {
@@ -528,6 +529,7 @@ namespace TraceDebugger
            form.Controls.Add(viewer);
            form.ResumeLayout();
            form.ShowDialog();
+           form.Dispose();
 
        }
 

@@ -77,12 +77,11 @@ namespace TraceDebugger
         }
 
         /// <summary>
-        /// GetHashCode uses the object-based hash, so two equal Vars may hash differently and will
-        /// not match as keys in a hash set or dictionary.
+        /// GetHashCode uses the name, so equal Vars hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return varname == null ? 0 : varname.GetHashCode();
         }
 
     }

@@ -169,7 +169,7 @@ namespace TraceDebugger
                     var stateAndDecl = orig.memdump.findStateAndDecl(lastState, variable.getName(), orig.symtab);
                     if (stateAndDecl == null)
                     {
-                        System.Diagnostics.Debugger.Break();
+                        throw new SemanticsError("Unknown variable " + variable.getName());
                     }
                     var globalVar = new GlobalVariable(Token.NoToken, new TypedIdent(Token.NoToken, variable.getName(), Microsoft.Boogie.Type.Int));
                     var ident = new IdentifierExpr(Token.NoToken, globalVar);
@@ -229,6 +229,10 @@ namespace TraceDebugger
                     {
                         var variable = inner as Var;
                         var stateAndDecl = orig.memdump.findStateAndDecl(lastState, variable.getName(), orig.symtab);
+                        if (stateAndDecl == null)
+                        {
+                            throw new SemanticsError("Unknown variable " + variable.getName());
+                        }
                         // The address of a variable is its Boogie name only for variables that
                         // live in memory. A stack variable has no address here, so the statement
                         // is rejected.
@@ -364,8 +368,7 @@ namespace TraceDebugger
                     var right = expr2boogie(input2.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Div, left, right);
                 }
-                // Expression kinds not listed here produce null instead of throwing.
-                return null;
+                throw new System.NotImplementedException("expr2boogie: Received an expr of unhandled type");
             }
 
             bool stmtSemanticsCheck(Stmt stmt, int indexnum)

@@ -107,6 +107,8 @@ namespace TraceDebugger.Tests
             Assert.Contains("Change Not Applied: 40", output);
             Assert.Contains("bug at example.c:17", output);
             Assert.Throws<SemanticsError>(() => run(new PointEffect(2, new AssertStmt(new EqEq(new Addr(new Var("a")), new IntConst(0))))));
+            Assert.Throws<SemanticsError>(() => run(new PointEffect(2, new AssertStmt(new Gt(new Var("zz"), new IntConst(0))))));
+            Assert.Throws<SemanticsError>(() => run(new PointEffect(2, new AssertStmt(new EqEq(new Addr(new Var("zz")), new IntConst(0))))));
         }
     }
 }
