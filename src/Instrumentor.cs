@@ -44,15 +44,15 @@ namespace TraceDebugger
             var program = BoogieUtil.ReadAndResolve(Debugger.bplFileName);
             InstrumentationVisitor visitor = new InstrumentationVisitor(transaction.getPointEffects(), orig);
             visitor.Visit(program);
-            var t = Instrumentor.uniqFolderName();
-            var outFilePath = Path.Combine(t,"instrumented.bpl");
+            var folder = Instrumentor.uniqFolderName();
+            var outFilePath = Path.Combine(folder,"instrumented.bpl");
             TokenTextWriter tokenWriter = new TokenTextWriter(outFilePath);
-                program.Emit(tokenWriter);
-                tokenWriter.Close();
-              // Corral runs on the file name relative to the new folder t, so each run sees only
-              // its own instrumented copy.
-              CorralOutput corout = new CorralOutput(orig.runCorral("instrumented.bpl", t));
-              Console.WriteLine(corout);
+            program.Emit(tokenWriter);
+            tokenWriter.Close();
+            // Corral runs on the file name relative to the new folder, so each run sees only
+            // its own instrumented copy.
+            CorralOutput corout = new CorralOutput(orig.runCorral("instrumented.bpl", folder));
+            Console.WriteLine(corout);
             return corout;
         }
 
@@ -110,7 +110,7 @@ namespace TraceDebugger
                 CmdSeq local = new CmdSeq();
                 foreach (var item in cmdSeq)
                 {
-                    List<Cmd> outs = myVisitCmd(item as Cmd);
+                    List<Cmd> outs = myVisitCmd(item);
                     foreach (var c in outs)
                     {
                         local.Add(c);
@@ -129,22 +129,22 @@ namespace TraceDebugger
                     // updates the current file and line and is the place where effects for that
                     // line get injected.
                     trackSourceMarkers(cmd as AssertCmd);
-                    foreach (var i in this.effects)
+                    foreach (var effect in this.effects)
                     {
                         // An effect applies only while still valid and only when its trace index
                         // maps to the same file (compared case-insensitively) and line as the most
                         // recent source marker. Marking it invalid first means each effect is
                         // injected at most once, even if the same file and line is reached again
                         // later.
-                        if (i.isValid() && orig.getFileNameByIndex(i.getIndexNum()).Equals(lastVisitedFile,StringComparison.OrdinalIgnoreCase) && orig.getLineNumByIndex(i.getIndexNum()) == lastVisitedLine)
+                        if (effect.isValid() && orig.getFileNameByIndex(effect.getIndexNum()).Equals(lastVisitedFile,StringComparison.OrdinalIgnoreCase) && orig.getLineNumByIndex(effect.getIndexNum()) == lastVisitedLine)
                         {
-                            i.setInvalid();
-                            Cmd replacement = translate2Boogie(i.getStmt(), i.getIndexNum());
+                            effect.setInvalid();
+                            Cmd replacement = translate2Boogie(effect.getStmt(), effect.getIndexNum());
                             if (replacement == null)
                             {
                                 continue;
                             }
-                            Console.WriteLine("Handling {0} adding {1}", i.ToString(), replacement.ToString());
+                            Console.WriteLine("Handling {0} adding {1}", effect.ToString(), replacement.ToString());
                             local.Add(replacement);
                         }
                     }
@@ -175,7 +175,7 @@ namespace TraceDebugger
                     var ident = new IdentifierExpr(Token.NoToken, globalVar);
                     // An int on the stack is a plain Boogie variable. Any other int is read
                     // through the Mem_T.INT4 map, using the variable's value as the address.
-                    if (stateAndDecl.Item2.type.Equals("int"))
+                    if (stateAndDecl.Item2.type.Equals(Constants.IntType))
                     {
                         if (stateAndDecl.Item2.isOnStack())
                         {
@@ -288,84 +288,84 @@ namespace TraceDebugger
                 }
                 else if (input is EqEq)
                 {
-                    var input2 = input as EqEq;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as EqEq;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Eq, left, right);
                 }
                 else if (input is Ge)
                 {
-                    var input2 = input as Ge;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Ge;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Ge, left, right);
                 }
                 else if (input is Le)
                 {
-                    var input2 = input as Le;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Le;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Le, left, right);
                 }
                 else if (input is Lt)
                 {
-                    var input2 = input as Lt;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Lt;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Lt, left, right);
                 }
                 else if (input is Gt)
                 {
-                    var input2 = input as Gt;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Gt;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Gt, left, right);
                 }
                 else if (input is Not)
                 {
-                    var input2 = input as Not;
-                    return Microsoft.Boogie.Expr.Unary(Token.NoToken, UnaryOperator.Opcode.Not, expr2boogie(input2.getExpr(), indexnum));
+                    var negation = input as Not;
+                    return Microsoft.Boogie.Expr.Unary(Token.NoToken, UnaryOperator.Opcode.Not, expr2boogie(negation.getExpr(), indexnum));
                 }
                 else if (input is Or)
                 {
-                    var input2 = input as Or;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Or;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Or, left, right);
                 }
                 else if (input is And)
                 {
-                    var input2 = input as And;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as And;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.And, left, right);
                 }
                 else if (input is Add)
                 {
-                    var input2 = input as Add;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Add;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Add, left, right);
                 }
                 else if (input is Sub)
                 {
-                    var input2 = input as Sub;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Sub;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Sub, left, right);
                 }
                 else if (input is Mult)
                 {
-                    var input2 = input as Mult;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Mult;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Mul, left, right);
                 }
                 else if (input is Div)
                 {
-                    var input2 = input as Div;
-                    var left = expr2boogie(input2.getLhs(), indexnum);
-                    var right = expr2boogie(input2.getRhs(), indexnum);
+                    var binary = input as Div;
+                    var left = expr2boogie(binary.getLhs(), indexnum);
+                    var right = expr2boogie(binary.getRhs(), indexnum);
                     return Microsoft.Boogie.Expr.Binary(BinaryOperator.Opcode.Div, left, right);
                 }
                 throw new System.NotImplementedException("expr2boogie: Received an expr of unhandled type");
@@ -385,7 +385,7 @@ namespace TraceDebugger
                         var type = orig.memdump.getType(orig_line, stmt.asAssertStmt().getExpr(), orig.symtab);
                         // Asserts and assumes pass only when the expression has type "int". Any
                         // other type falls through to return false.
-                        if (type.Equals("int")) return true;
+                        if (type.Equals(Constants.IntType)) return true;
                     }
                     else if (stmt.isAssignStmt())
                     {
@@ -399,7 +399,7 @@ namespace TraceDebugger
                     else if (stmt.isAssumeStmt())
                     {
                         var type = orig.memdump.getType(orig_line, stmt.asAssumeStmt().getExpr(), orig.symtab);
-                        if (type.Equals("int")) return true;
+                        if (type.Equals(Constants.IntType)) return true;
                     }
                     else
                     {
@@ -435,10 +435,10 @@ namespace TraceDebugger
                     args.Add(map_access_expr.Args[1]);
                     result = new MapAssignLhs(Token.NoToken, l, args);
                 }
-                    return result;
+                return result;
             }
 
-             Cmd translate2Boogie(Stmt stmt, int indexnum)
+            Cmd translate2Boogie(Stmt stmt, int indexnum)
             {
                 // The attribute tags injected asserts and assumes so they can be told apart from
                 // the ones the verifier generated. Assignments do not carry it.
@@ -475,31 +475,31 @@ namespace TraceDebugger
             }
 
             
-             public void trackSourceMarkers(AssertCmd node)
-             {
-                 // Both spellings of the attribute are accepted, lower-case first. When neither is
-                 // present, the previous line is kept.
-                 int sourceLineValue = QKeyValue.FindIntAttribute(node.Attributes, "sourceline", -1);
-                 if (sourceLineValue == -1)
-                 {
-                     sourceLineValue = QKeyValue.FindIntAttribute(node.Attributes, "sourceLine", -1);
-                 }
-                 if (sourceLineValue != -1)
-                 {
-                     lastVisitedLine = sourceLineValue;
-                 }
-                 // The file name is looked up in camel case first, then lower case. When neither
-                 // is present, the previous file stays in effect.
-                 string sourceFileValue = QKeyValue.FindStringAttribute(node.Attributes, "sourceFile");
-                 if (sourceFileValue == null)
-                 {
-                     sourceFileValue = QKeyValue.FindStringAttribute(node.Attributes, "sourcefile");
-                 }
-                 if (sourceFileValue != null)
-                 {
-                     lastVisitedFile = sourceFileValue;
-                 }
-             }
+            public void trackSourceMarkers(AssertCmd node)
+            {
+                // Both spellings of the attribute are accepted, lower-case first. When neither is
+                // present, the previous line is kept.
+                int sourceLineValue = QKeyValue.FindIntAttribute(node.Attributes, "sourceline", -1);
+                if (sourceLineValue == -1)
+                {
+                    sourceLineValue = QKeyValue.FindIntAttribute(node.Attributes, "sourceLine", -1);
+                }
+                if (sourceLineValue != -1)
+                {
+                    lastVisitedLine = sourceLineValue;
+                }
+                // The file name is looked up in camel case first, then lower case. When neither
+                // is present, the previous file stays in effect.
+                string sourceFileValue = QKeyValue.FindStringAttribute(node.Attributes, "sourceFile");
+                if (sourceFileValue == null)
+                {
+                    sourceFileValue = QKeyValue.FindStringAttribute(node.Attributes, "sourcefile");
+                }
+                if (sourceFileValue != null)
+                {
+                    lastVisitedFile = sourceFileValue;
+                }
+            }
 
         }
     }
