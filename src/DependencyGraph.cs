@@ -246,19 +246,17 @@ namespace TraceDebugger
            if (input is NAryExpr)
            {
                var nae = input as NAryExpr;
-               var Args = new ExprSeq();
-
                if (nae.Fun is MapSelect)
                {
                    throw new NotCopyPropagation();
                }
                var ue = nae.Fun as UnaryOperator;
-               if (ue!=null)
-               { 
-               if (ue.Op == UnaryOperator.Opcode.Not)
+               if (ue != null)
                {
-                   return new Not(boogie2expr(nae.Args[0]));
-               }
+                   if (ue.Op == UnaryOperator.Opcode.Not)
+                   {
+                       return new Not(boogie2expr(nae.Args[0]));
+                   }
                }
 
                var be = nae.Fun as BinaryOperator;
@@ -366,12 +364,12 @@ namespace TraceDebugger
            if (expr is NAryExpr)
            {
                var nae = expr as NAryExpr;
-               var Args = new ExprSeq();
+               var args = new ExprSeq();
                foreach (var a in nae.Args)
                {
-                   Args.Add(ApplyAssignmentChanges(assignmentChanges, (Microsoft.Boogie.Expr)a));
+                   args.Add(ApplyAssignmentChanges(assignmentChanges, a));
                }
-               return new NAryExpr(Token.NoToken, nae.Fun, Args);
+               return new NAryExpr(Token.NoToken, nae.Fun, args);
            }
            return expr;
        }
@@ -496,28 +494,26 @@ namespace TraceDebugger
            foreach (var e in cg)
            {
                //First create the edges in the graph
+               graph.AddEdge(e.from.ToString(), e.to.ToString());
+               var fromNode = graph.FindNode(e.from.ToString());
+               var toNode = graph.FindNode(e.to.ToString());
+               if (e.from is ControlDependency)
                {
-                   graph.AddEdge(e.from.ToString(), e.to.ToString());
-                   var n = graph.FindNode(e.from.ToString());
-                   var n1 = graph.FindNode(e.to.ToString());
-                   if (e.from is ControlDependency)
-                   {
-                       n.Attr.Fillcolor = Color.Aquamarine;
-                       cfCount++;
-                   }
-                   else
-                   {
-                       dataCount++;
-                   }
-                   if (e.to is ControlDependency)
-                   {
-                       n1.Attr.Fillcolor = Microsoft.Glee.Drawing.Color.Aquamarine;
-                       cfCount++;
-                   }
-                   else
-                   {
-                       dataCount++;
-                   }
+                   fromNode.Attr.Fillcolor = Color.Aquamarine;
+                   cfCount++;
+               }
+               else
+               {
+                   dataCount++;
+               }
+               if (e.to is ControlDependency)
+               {
+                   toNode.Attr.Fillcolor = Color.Aquamarine;
+                   cfCount++;
+               }
+               else
+               {
+                   dataCount++;
                }
            }
            
