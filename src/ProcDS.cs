@@ -95,10 +95,10 @@ namespace TraceDebugger
         /// </summary>
         public VarDecl lookupVar(string name)
         {
-            foreach (VarDecl varcounter in locals)
+            foreach (VarDecl varDecl in locals)
             {
-                if (varcounter.name.Equals(name))
-                    return varcounter;
+                if (varDecl.name.Equals(name))
+                    return varDecl;
             }
             return null;
         }

@@ -15,8 +15,7 @@ namespace TraceDebugger
 
         public void addField(string type, string name, int actualOffset)
         {
-            var x = new Tuple<string, string, int>(type, name, actualOffset);
-            fields.Add(x);
+            fields.Add(new Tuple<string, string, int>(type, name, actualOffset));
         }
 
         /// <summary>

@@ -26,8 +26,6 @@ namespace TraceDebugger
             CommandLineOptions.Install(new CommandLineOptions());
             CommandLineOptions.Clo.DoModSetAnalysis = true;
 
-            //creat symbol tbale 
-
             Program program;
             // The parse result is not checked; a failed parse leaves program unusable for visit.
             Parser.Parse(filename, new List<string>(), out program);
@@ -47,10 +45,10 @@ namespace TraceDebugger
 
         private VarDecl lookupGlobals(string name)
         {
-            foreach (VarDecl varcounter in globals)
+            foreach (VarDecl varDecl in globals)
             {
-                if (varcounter.name.Equals(name))
-                    return varcounter;
+                if (varDecl.name.Equals(name))
+                    return varDecl;
             }
             return null;
         }
@@ -84,9 +82,7 @@ namespace TraceDebugger
 
                         if (isGlobals)
                         {
-
-                            var vx = new VarDecl(acmd.Attributes, Constants.T_GLOBAL);
-                            globals.Add(vx);
+                            globals.Add(new VarDecl(acmd.Attributes, Constants.T_GLOBAL));
 
                         }
                         else if (isStructs && nextProc)
@@ -140,8 +136,8 @@ namespace TraceDebugger
                 
 
             outfile.WriteLine("***********Globals**********");
-            foreach (VarDecl varcounter in globals)
-                outfile.WriteLine(varcounter.ToString());
+            foreach (VarDecl varDecl in globals)
+                outfile.WriteLine(varDecl.ToString());
 
             outfile.WriteLine("***********Procedures**********");
             foreach(ProcDS proc in procs)

@@ -89,9 +89,7 @@ namespace TraceDebugger
 
         public override string ToString()
         {
-            string rv = "";
-            rv = rv + type + " " + name;
-            return rv;
+            return type + " " + name;
         }
 
         internal string  getStructType()
