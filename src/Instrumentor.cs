@@ -167,10 +167,6 @@ namespace TraceDebugger
                 {
                     var variable = input as Var;
                     var stateAndDecl = orig.memdump.findStateAndDecl(lastState, variable.getName(), orig.symtab);
-                    if (stateAndDecl == null)
-                    {
-                        throw new SemanticsError("Unknown variable " + variable.getName());
-                    }
                     var globalVar = new GlobalVariable(Token.NoToken, new TypedIdent(Token.NoToken, variable.getName(), Microsoft.Boogie.Type.Int));
                     var ident = new IdentifierExpr(Token.NoToken, globalVar);
                     // An int on the stack is a plain Boogie variable. Any other int is read
@@ -229,10 +225,6 @@ namespace TraceDebugger
                     {
                         var variable = inner as Var;
                         var stateAndDecl = orig.memdump.findStateAndDecl(lastState, variable.getName(), orig.symtab);
-                        if (stateAndDecl == null)
-                        {
-                            throw new SemanticsError("Unknown variable " + variable.getName());
-                        }
                         // The address of a variable is its Boogie name only for variables that
                         // live in memory. A stack variable has no address here, so the statement
                         // is rejected.

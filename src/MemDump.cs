@@ -64,14 +64,16 @@ namespace TraceDebugger
         }
 
         /// <summary>
-        /// The state and the declaration that the name has at its file and line, or null when
-        /// the symbol table has none there.
+        /// The state and the declaration that the name has at its file and line; a name the
+        /// symbol table has none for there is a semantics error.
         /// </summary>
         public Tuple<State, VarDecl> findStateAndDecl(int state, string name, SymbolTable symtab)
         {
             var s = states[state];
             var decl = symtab.findVar(name, s.file, s.line);
-            return decl == null ? null : Tuple.Create(s, decl);
+            if (decl == null)
+                throw new SemanticsError("Unknown variable " + name);
+            return Tuple.Create(s, decl);
         }
 
         /// <summary>
@@ -83,10 +85,7 @@ namespace TraceDebugger
         {
             if (e is Var)
             {
-                var stateAndDecl = findStateAndDecl(state, (e as Var).getName(), symtab);
-                if (stateAndDecl == null)
-                    throw new SemanticsError("Unknown variable " + e);
-                return stateAndDecl.Item2.type;
+                return findStateAndDecl(state, (e as Var).getName(), symtab).Item2.type;
             }
             if (e is Add)
                 return getType(state, (e as Add).getLhs(), symtab);
